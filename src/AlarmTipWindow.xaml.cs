@@ -1,4 +1,4 @@
-using MyTimerSys;
+using static BlueStickyNote.MyTimerSys;
 using System;
 using System.Windows;
 using System.Windows.Media;

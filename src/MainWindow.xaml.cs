@@ -8,7 +8,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using System.Windows.Threading;
-using MyTimerSys;
+using static BlueStickyNote.MyTimerSys;
 using System.Windows.Media.Effects;
 using System.Runtime.InteropServices;
 using BlueStickyNote;

@@ -7,7 +7,7 @@ using System.Windows.Shapes;
 using System.Windows.Threading;
 using LitJson;
 using System.Windows.Media.Effects;
-using MyTimerSys;
+using static BlueStickyNote.MyTimerSys;
 using System.Windows.Media.Animation;
 
 namespace BlueStickyNote
