@@ -128,6 +128,7 @@ namespace BlueStickyNote {
             n = n.AddHours(hour);
             n = n.AddMinutes(minute);
             save.alarm_date = n;
+            App.timerSys.DelTimer(w.alarm_timerdata);
             w.MakeAlarmTimer();
             w.savetool.SaveNoteSys(w.makedate, w);
         }
@@ -140,6 +141,7 @@ namespace BlueStickyNote {
 
         private void button_Copy_Click(object sender, RoutedEventArgs e) {
             save.alarm_on = false;
+            App.timerSys.DelTimer(w.alarm_timerdata);
             w.SetAlarmIconDefault();
             Close();
         }

@@ -620,9 +620,8 @@ namespace BlueStickyNote
             now.X -= resize_startpos.X;
             now.Y -= resize_startpos.Y;
             double w = resize_startsize.X + now.X;
-            // Height follows the current Width and the image's aspect ratio, not the dragged
-            // width.
-            double h = Width * (img_h / img_w);
+            // Height follows the dragged width and the image's aspect ratio.
+            double h = w * (img_h / img_w);
             Resize(w, h);
         }
 

@@ -277,7 +277,7 @@ namespace BlueStickyNote
                     // on each run. Applying one value to the whole range would replace them.
                     var tmpTextRange = new TextRange(styleStart, styleStart.GetNextInsertionPosition(LogicalDirection.Forward));
                     //取消線を設定する。
-                    this.SetDeco(tmpTextRange, TextDecorations.Strikethrough, true);
+                    this.SetDeco(tmpTextRange, TextDecorations.Strikethrough, false);
 
                     styleStart = styleStart.GetNextInsertionPosition(LogicalDirection.Forward);
                 }

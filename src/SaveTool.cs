@@ -342,8 +342,8 @@ namespace BlueStickyNote
             return null;
         }
         /// <summary>
-        /// Names are passed without extension. Themes not yet cached are loaded with cacheon false,
-        /// so listing them does not grow the cache.
+        /// The cache is looked up under the file name, as LoadTheme stores it. Themes not yet
+        /// cached are loaded with cacheon false, so listing them does not grow the cache.
         /// </summary>
         public List<ThemeData> LoadAllTheme()
         {
@@ -358,7 +358,7 @@ namespace BlueStickyNote
 
                 String name = Path.GetFileNameWithoutExtension(n[n.Length - 1]);
 
-                ThemeData th = GetCacheOfTheme(name);
+                ThemeData th = GetCacheOfTheme(name + ".btheme");
 
                 if (th == null) { th = LoadTheme(name, false); }
 

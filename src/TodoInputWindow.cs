@@ -168,7 +168,7 @@ namespace BlueStickyNote
                 this.checkBox_repeat_infinity.IsChecked = todo.repeatInfinity;
 
                 // The combo items must stay in the same order as RepeatType, whose values start at
-                // 1. Index 0 (every so many hours) maps to 1, and Comfirm adds the 1 back.
+                // 1. Index 0 (every day, DAY) maps to 1, and Comfirm adds the 1 back.
                 this.comboBox_repeat_type.SelectedIndex = (int)todo.repeatTypes - 1;
 
                 //時間リピート

@@ -298,15 +298,12 @@ namespace BlueStickyNote
         public bool ClickWhenInfoEf()
         {
             // After the end-time flash has switched itself off, with autoOff keeping the icon
-            // visible, a click still completes a task that has not ended yet. Every other click
-            // outside the flash is left for the caller to handle.
+            // visible, a click still completes a task that has not ended yet, below. Every other
+            // click outside the flash is left for the caller to handle.
             if (!IsInfoEfNow())
             {
-                if (just_now_type == TimeType.END && status != MenuStatus.END)
+                if (just_now_type != TimeType.END || status == MenuStatus.END)
                 {
-                    Complete();
-                }
-                else {
                     return false;
                 }
             }

@@ -370,6 +370,7 @@ namespace BlueStickyNote {
                 };
 
                 m.EnableTodo();
+                m.Invoke();
             };
 
             return m;
@@ -879,10 +880,7 @@ namespace BlueStickyNote {
                             if (todo1.CompareTo(todo2) > 0) {
                                 if (sort_order[(int)t]) {
                                     add = true;
-                                    // Dates insert after the compared item (j + 1) while priority
-                                    // and work time insert before it (j). So the order for equal
-                                    // keys differs between these sort kinds.
-                                    l_sort.Insert(j + 1, m);
+                                    l_sort.Insert(j, m);
                                     break;
                                 } else {
                                     continue;
@@ -892,7 +890,7 @@ namespace BlueStickyNote {
                                     continue;
                                 } else {
                                     add = true;
-                                    l_sort.Insert(j + 1, m);
+                                    l_sort.Insert(j, m);
                                     break;
                                 }
                             }
