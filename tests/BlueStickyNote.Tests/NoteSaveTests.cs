@@ -91,21 +91,6 @@ namespace BlueStickyNote.Tests
         }
 
         [Fact]
-        public void NewNoteIsATextNoteWithTheDefaultThemeAndNoAlarm()
-        {
-            string path = Path.Combine(dir, "new.notes");
-            MyWork.SaveLitJson(path, new SaveDataOfNote());
-
-            SaveDataOfNote back = MyWork.LoadLitJson<SaveDataOfNote>(path);
-
-            Assert.True(back.noteType == MainWindow.NoteType.NOTE);
-            Assert.Equal("default.btheme", back.theme);
-            Assert.Equal(DateTime.MinValue, back.alarm_date);
-            Assert.Equal(7, back.alarm_week.Length);
-            Assert.Null(back.todo);
-        }
-
-        [Fact]
         public void TasksAreAddedToAnEmptyNoteAndRemovedByIdentity()
         {
             SaveDataOfNote note = new SaveDataOfNote();

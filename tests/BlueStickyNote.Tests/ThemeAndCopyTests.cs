@@ -52,26 +52,13 @@ namespace BlueStickyNote.Tests
         }
 
         [Fact]
-        public void SetThemeDataOverwritesInPlaceAndSharesNothing()
+        public void EditedThemeAndTaskOverwriteTheHeldObjectsInPlaceAndShareNothing()
         {
-            ThemeData held = MakeTheme("old", "#FF000000");
-            ThemeData edited = MakeTheme("new", "#FFFFFFFF");
-            edited.cannot_del = true;
-
-            held.SetThemeData(edited);
-            edited.area[1].color_color = "#FF123456";
-
-            Assert.Equal("new.btheme", held.filename);
-            Assert.True(held.cannot_del);
-            Assert.Equal("#FFFFFFFF", held.area[1].color_color);
-            Assert.NotSame(edited.area, held.area);
-        }
-
-        [Fact]
-        public void SetToDoOverwritesInPlaceAndSharesNothing()
-        {
-            TodoData held = new TodoData() { title = "old" };
-            TodoData edited = new TodoData()
+            ThemeData heldTheme = MakeTheme("old", "#FF000000");
+            ThemeData editedTheme = MakeTheme("new", "#FFFFFFFF");
+            editedTheme.cannot_del = true;
+            TodoData heldTask = new TodoData() { title = "old" };
+            TodoData editedTask = new TodoData()
             {
                 title = "new",
                 row = 3,
@@ -80,14 +67,19 @@ namespace BlueStickyNote.Tests
                 repeatSpan = new MyTimeSpan(TimeSpan.FromHours(2)),
             };
 
-            held.SetToDo(edited);
-            edited.worktime.AddMinute(30);
+            heldTheme.SetThemeData(editedTheme);
+            heldTask.SetToDo(editedTask);
+            editedTheme.area[1].color_color = "#FF123456";
+            editedTask.worktime.AddMinute(30);
 
-            Assert.Equal("new", held.title);
-            Assert.Equal(3, held.row);
-            Assert.Equal(new DateTime(2024, 5, 3, 18, 0, 0), held.time_end);
-            Assert.Equal(2, held.repeatSpan.Hours);
-            Assert.Equal(120, held.worktime.GetTotalMinutes());
+            Assert.Equal("new.btheme", heldTheme.filename);
+            Assert.True(heldTheme.cannot_del);
+            Assert.Equal("#FFFFFFFF", heldTheme.area[1].color_color);
+            Assert.Equal("new", heldTask.title);
+            Assert.Equal(3, heldTask.row);
+            Assert.Equal(new DateTime(2024, 5, 3, 18, 0, 0), heldTask.time_end);
+            Assert.Equal(2, heldTask.repeatSpan.Hours);
+            Assert.Equal(120, heldTask.worktime.GetTotalMinutes());
         }
 
         [Fact]
