@@ -21,6 +21,7 @@ namespace BlueStickyNote
         /// </summary>
         private const string PATH_DATA_FILE = "DataPath.sys";
         private const string ERROR_FILE = "Error.log";
+        private static string data_path;
         private static bool closed;
 
         protected override void OnStartup(StartupEventArgs e)
@@ -96,13 +97,12 @@ namespace BlueStickyNote
         /// </summary>
         public static string GetRootPath()
         {
-            string file = Path.Combine(GetRootRootPath(), PATH_DATA_FILE);
-            if (file.IsFile())
+            if (data_path == null)
             {
-                string path = MyWork.LoadText(file);
-                if (SaveTool.CheckDataFolder(path)) { return path; }
+                string file = Path.Combine(GetRootRootPath(), PATH_DATA_FILE);
+                data_path = file.IsFile() ? MyWork.LoadText(file) : "";
             }
-            return GetRootRootPath();
+            return SaveTool.CheckDataFolder(data_path) ? data_path : GetRootRootPath();
         }
 
         /// <summary>
@@ -112,6 +112,7 @@ namespace BlueStickyNote
         public static void SavePathData(string path)
         {
             if (!SaveTool.CheckDataFolder(path)) { return; }
+            data_path = path;
             MyWork.SaveText(Path.Combine(GetRootRootPath(), PATH_DATA_FILE), path);
         }
         #endregion
