@@ -40,10 +40,10 @@ namespace BlueStickyNote
             mainform = new BlueStickyNote.MainWindow(true, config, save);
 
             bool note = save.LoadAllNote(mainform);
-            bool todo = save.LoadAllTodoNote();
-            bool image = save.LoadAllImageNote();
-            //初回起動なら付箋を１つ作る
-            if (!note && !todo && !image)
+            save.LoadAllTodoNote();
+            save.LoadAllImageNote();
+            // A text note is always there, since the program ends when its last text note closes.
+            if (!note)
             {
                 AddButton(BlueStickyNote.MainWindow.NoteType.NOTE, mainform, save, config);
             }

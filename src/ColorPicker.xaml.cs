@@ -374,7 +374,9 @@ namespace BlueStickyNote
 
         private Color? HexToRGB(string hex)
         {
-            
+            // Only a whole #AARRGGBB code is a colour, so a code being typed is left as it is.
+            if (!System.Text.RegularExpressions.Regex.IsMatch(hex, "^#[0-9A-Fa-f]{8}$"))
+                return null;
             return MyWork.HexToColor(hex);
 
         }

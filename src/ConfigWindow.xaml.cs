@@ -62,6 +62,7 @@ namespace BlueStickyNote
             textBox_gridmove.Text = "" + save.grid_move;
             gridsizeon.IsChecked = save.grid_size_on;
             textBox_gridsize.Text = "" + save.grid_size;
+            textBox_gridpadding.Text = "" + save.grid_padding;
 
             textBox_data.Text = App.GetRootPath();
             // Set only after the controls are filled. Setting IsChecked, Text and SelectedIndex

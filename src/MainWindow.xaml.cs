@@ -266,18 +266,16 @@ namespace BlueStickyNote
             if (!(selectionRange.GetPropertyValue(Inline.TextDecorationsProperty) is TextDecorationCollection))
             {
                 var styleStart = richTextBox.Selection.Start;
-                var selectTxtLength = richTextBox.Selection.Text.Length;
 
-                // Text.Length counts characters, so it can differ from the number of insertion
-                // positions when line breaks or surrogate pairs are present.
-                while (selectTxtLength >0)
+                // The insertion positions from the selection's start up to its end are walked, so a
+                // line break or a surrogate pair is one step.
+                while (styleStart.CompareTo(selectionRange.End) < 0)
                 {
-                    selectTxtLength--;
                     // Applying the decoration per character keeps existing underlines and similar
                     // on each run. Applying one value to the whole range would replace them.
                     var tmpTextRange = new TextRange(styleStart, styleStart.GetNextInsertionPosition(LogicalDirection.Forward));
                     //取消線を設定する。
-                    this.SetDeco(tmpTextRange, TextDecorations.Strikethrough, false);
+                    this.SetDeco(tmpTextRange, TextDecorations.Strikethrough, true);
 
                     styleStart = styleStart.GetNextInsertionPosition(LogicalDirection.Forward);
                 }
@@ -362,6 +360,7 @@ namespace BlueStickyNote
             //タイマーの辞去
             if (timer != null)
                 timer.Stop();
+            App.timerSys.DelTimer(alarm_timerdata);
 
             //ウィンドウが１つもなければプログラム終了
             if (MainWindow.list_f.Count == 0)
@@ -864,6 +863,7 @@ namespace BlueStickyNote
         public void Theme_title_color(System.Windows.Media.Color c)
         {
             topbar.Fill = new SolidColorBrush(c);
+            topbar.Opacity = 1;
         }
         public void Theme_title_font_font(string font)
         {
@@ -909,6 +909,7 @@ namespace BlueStickyNote
         public void Theme_memo_color(System.Windows.Media.Color c)
         {
             rect_memo.Fill = new SolidColorBrush(c);
+            rect_memo.Opacity = 1;
         }
         public void Theme_memo_font_font(string font)
         {

@@ -21,11 +21,10 @@ namespace BlueStickyNote
         private MainWindow owner;
         private static ThemeData theme;
         private Grid[] tabitems = new Grid[2];
-        private int tab_now = -1;
+        private int tab_now = 0;
         private TabValue[] tabvalues = new TabValue[2];
         private bool newTheme;
         private bool event_skip;
-        private bool tab_first_off;
         private Shape colorPicker_shape;
         private Control colorPicker_control;
         private bool colorPicker_foreground;
@@ -35,6 +34,7 @@ namespace BlueStickyNote
             InitializeComponent();
 
             this.newTheme = newTheme;
+            windowCloseT = MyWork.WindowCloseType.CANCEL;
             checkBox_canot_del.Visibility = Visibility.Hidden;
 
             this.owner = owner;
@@ -186,18 +186,13 @@ namespace BlueStickyNote
                 ((TabItem)tabControl.Items[old]).Content = null;
                 ((TabItem)tabControl.Items[nowtab]).Content = tabitem;
 
-                if (tab_first_off)
-                {
-                    // 今までのタブから値の保存
-                    SaveTabValue((TabType)old);
-                }
+                // 今までのタブから値の保存
+                SaveTabValue((TabType)old);
                 // 新しいタブの値を値を▼へ
                 SetTabValueToTab((TabType)nowtab);
 
                 // 色か画像を反映
                 Event_changeColorOrImage();
-
-                tab_first_off = true;
             };
             // 値を代入中でも変更イベントが動くのを抑制
             EventSkip(true);
