@@ -203,7 +203,7 @@ namespace BlueStickyNote {
                 image.SelectActiveFrame(fd, i);
                 System.Drawing.Graphics.FromImage(tbit).DrawImage(image, new System.Drawing.PointF(0f, 0f));
                 frames[i] = BitmapToBitmapsource(tbit);
-                delay[i] = BitConverter.ToInt32(pItem.Value, i * 4);
+                delay[i] = pItem == null ? 0 : BitConverter.ToInt32(pItem.Value, i * 4);
             }
             image.Dispose();
         }

@@ -742,6 +742,7 @@ namespace BlueStickyNote
         void ReturnWait()
         {
             status = MenuStatus.WAIT;
+            just_now_type = TimeType.NONE;
             EffectOnWorking(false);
             back.Fill = default_brush;
         }

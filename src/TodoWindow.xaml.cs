@@ -982,6 +982,9 @@ namespace BlueStickyNote {
                     );
             }
             if (res == System.Windows.Forms.DialogResult.Yes) {
+                foreach (var m in l_menu) {
+                    m.Delete();
+                }
                 AllSaveDelete();
                 Close();
             }
@@ -1089,6 +1092,7 @@ namespace BlueStickyNote {
                 return;
             }
             t.EnableTodo();
+            t.Invoke();
             if (!notsave) {
                 Save();
             }
