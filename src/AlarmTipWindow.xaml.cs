@@ -128,7 +128,6 @@ namespace BlueStickyNote {
             n = n.AddHours(hour);
             n = n.AddMinutes(minute);
             save.alarm_date = n;
-            App.timerSys.DelTimer(w.alarm_timerdata);
             w.MakeAlarmTimer();
             w.savetool.SaveNoteSys(w.makedate, w);
         }

@@ -1701,6 +1701,8 @@ namespace BlueStickyNote
         
         public void MakeAlarmTimer()
         {
+            // The pending timer is dropped first, so a moved alarm rings only at its new time.
+            App.timerSys.DelTimer(alarm_timerdata);
             //アラームオフなら抜け出す
             if (!save_sys.alarm_on)
                 return;
