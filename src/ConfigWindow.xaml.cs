@@ -26,9 +26,8 @@ namespace BlueStickyNote
         private bool check_tooltip_first = false;
         private bool check_taskbar_first = false;
 
-        public ConfigWindow()
+        public ConfigWindow() : this(App.config)
         {
-            Init();
         }
         public ConfigWindow(Config c)
         {

@@ -100,7 +100,8 @@ namespace BlueStickyNote
                     }
                     catch (Exception)
                     {
-                        // Files that fail to load as XAML are retried as RTF.
+                        // Files that fail to load as XAML are retried as RTF, from the file's start.
+                        stream.Position = 0;
                         range.Load(stream, DataFormats.Rtf);
                     }
                     if (range.Text.Trim().Equals("~"))

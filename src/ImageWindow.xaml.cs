@@ -674,14 +674,14 @@ namespace BlueStickyNote
             if (on)
             {
                 VisualBitmapScalingMode = BitmapScalingMode.NearestNeighbor;
-                // Aliased edges apply only when smoothing; nearest mode leaves the edge mode
+                // Nearest mode keeps edges aliased as well; smoothing leaves the edge mode
                 // unspecified.
-                VisualEdgeMode = EdgeMode.Unspecified;
+                VisualEdgeMode = EdgeMode.Aliased;
             }
             else
             {
                 VisualBitmapScalingMode = BitmapScalingMode.Unspecified;
-                VisualEdgeMode = EdgeMode.Aliased;
+                VisualEdgeMode = EdgeMode.Unspecified;
             }
         }
         #endregion

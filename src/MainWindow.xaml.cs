@@ -275,7 +275,9 @@ namespace BlueStickyNote
                     // on each run. Applying one value to the whole range would replace them.
                     var tmpTextRange = new TextRange(styleStart, styleStart.GetNextInsertionPosition(LogicalDirection.Forward));
                     //取消線を設定する。
+                    // It is taken off first and then added, so a character already struck stays struck.
                     this.SetDeco(tmpTextRange, TextDecorations.Strikethrough, true);
+                    this.SetDeco(tmpTextRange, TextDecorations.Strikethrough, false);
 
                     styleStart = styleStart.GetNextInsertionPosition(LogicalDirection.Forward);
                 }
@@ -361,6 +363,10 @@ namespace BlueStickyNote
             if (timer != null)
                 timer.Stop();
             App.timerSys.DelTimer(alarm_timerdata);
+            // A ringing alarm stops with its note.
+            MyWork.DelTimer(ref alarm_timer);
+            if (alarm_player != null)
+                alarm_player.Stop();
 
             //ウィンドウが１つもなければプログラム終了
             if (MainWindow.list_f.Count == 0)
@@ -1128,9 +1134,9 @@ namespace BlueStickyNote
                 sc.ShowDialog();
                 
             }
-            catch(Exception )
+            catch(Exception ex)
             {
-
+                App.AddErrorFile("self config error:" + ex.ToString());
             }
         }
 
@@ -1479,12 +1485,12 @@ namespace BlueStickyNote
             if (on)
             {
                 VisualBitmapScalingMode = BitmapScalingMode.NearestNeighbor;
-                VisualEdgeMode = EdgeMode.Unspecified;
+                VisualEdgeMode = EdgeMode.Aliased;
             }
             else
             {
                 VisualBitmapScalingMode = BitmapScalingMode.Unspecified;
-                VisualEdgeMode = EdgeMode.Aliased;
+                VisualEdgeMode = EdgeMode.Unspecified;
 
             }
         }

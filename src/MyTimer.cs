@@ -113,8 +113,8 @@ namespace BlueStickyNote
                         continue;
                     }
                 }
-                // Past entries are dropped unless makeTimerWhenPast is set; kept past entries get
-                // a negative interval.
+                // Past entries are dropped unless makeTimerWhenPast is set; kept past entries fire
+                // at once.
                 if (!d.makeTimerWhenPast)
                 {
                     if (d.endTime.CompareTo(now) < 0)
@@ -128,7 +128,7 @@ namespace BlueStickyNote
                 if (d.endTime.CompareTo(nextrange) < 0)
                 {
                     d.addedTimer = true;
-                    MyTimer m = new MyTimer(d.endTime - now, d.tick);
+                    MyTimer m = new MyTimer(d.endTime.CompareTo(now) < 0 ? TimeSpan.Zero : d.endTime - now, d.tick);
                     m.Start();
                     d.timer = m;
                     l_timer.Add(m);
