@@ -337,10 +337,11 @@ namespace BlueStickyNote
         /// </summary>
         private void SetEditColor()
         {
-            // Reads the text boxes, not the sliders, so they must be written before this call.
-            editColor = HSLtoRGB(GetValueOfTextBox(textbox[(int)ValueType.H], H_MIN, H_MAX), GetValueOfTextBox(textbox[(int)ValueType.S], SL_MIN, SL_MAX), GetValueOfTextBox(textbox[(int)ValueType.L], SL_MIN, SL_MAX));
+            // Reads the sliders, which keep each box's last valid value, so they must be written
+            // before this call. H, S and L are whole numbers, as in their boxes.
+            editColor = HSLtoRGB((int)slider[(int)ValueType.H].Value, (int)slider[(int)ValueType.S].Value, (int)slider[(int)ValueType.L].Value);
             // Alpha is set separately because HSLtoRGB takes only H, S and L.
-            editColor.ScA = GetValueOfTextBox(textbox[(int)ValueType.A], 0, 1);
+            editColor.ScA = (float)slider[(int)ValueType.A].Value;
 
             color_edit.Fill = new SolidColorBrush(editColor);
 

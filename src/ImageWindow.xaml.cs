@@ -195,15 +195,15 @@ namespace BlueStickyNote
             AllowDrop = true;
             Drop += (o, e)=>
             {
-                // Only the first dropped file is used, and only if its extension is one of the
-                // listed lowercase forms; ".JPG" or ".jpeg" are ignored.
+                // Only the first dropped file is used, and only if its extension, in any case, is
+                // one of those listed.
                 string[] files = e.Data.GetData(DataFormats.FileDrop) as string[];
                 if (files == null) { return; }
 
-                string exe = System.IO.Path.GetExtension(files[0]);
-                if (    !exe.Equals(".jpg") && !exe.Equals(".png")
+                string exe = System.IO.Path.GetExtension(files[0]).ToLower();
+                if (    !exe.Equals(".jpg") && !exe.Equals(".jpeg") && !exe.Equals(".png")
                     && !exe.Equals(".bmp") && !exe.Equals(".gif") 
-                    && !exe.Equals(".tif"))
+                    && !exe.Equals(".tif") && !exe.Equals(".tiff"))
                 { 
                     return;
                 }
@@ -395,7 +395,7 @@ namespace BlueStickyNote
             label_notice.Visibility = Visibility.Collapsed;
             grid_playset.Visibility = Visibility.Collapsed;
 
-            bool isgif = extension.Equals(".gif");
+            bool isgif = extension.Equals(".gif", StringComparison.OrdinalIgnoreCase);
 
             ImageSource img = null;
             if (isgif)

@@ -271,7 +271,7 @@ namespace BlueStickyNote
             TabValue tv = tabvalues[(int)tab];
 
             ((SolidColorBrush)rect_color.Fill).Color = tv.color;
-            if (tv.imgbrush != null) rect_image.Fill = tv.imgbrush;
+            rect_image.Fill = tv.imgbrush ?? (Brush)Brushes.LightGray;
 
             if (tv.color_on)
             {
@@ -437,11 +437,11 @@ namespace BlueStickyNote
             if (openFileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
                 SetImage(MyWork.ToRelativePath(App.GetRootRootPath(), openFileDialog.FileName));
-                // リソースを解放
-                openFileDialog.Dispose();
-                openFileDialog = null;
-                GC.Collect();
             }
+            // リソースを解放
+            openFileDialog.Dispose();
+            openFileDialog = null;
+            GC.Collect();
         }
         public void SetImage(String path)
         {
@@ -462,7 +462,7 @@ namespace BlueStickyNote
                 w.gif.Dispose();
                 w.gif = null;
             }
-            if (System.IO.Path.GetExtension(path).Equals(".gif"))
+            if (System.IO.Path.GetExtension(path).Equals(".gif", StringComparison.OrdinalIgnoreCase))
             {
                 gif = new AnimatedGif(path);
                 w.gif = gif;
@@ -858,9 +858,9 @@ namespace BlueStickyNote
         {
             string[] pathes = (string[])e.Data.GetData(DataFormats.FileDrop);
             if (pathes == null || pathes[0] == null) return;
-            String ext = System.IO.Path.GetExtension(pathes[0]);
-            if ( !ext.Equals(".jpg") && !ext.Equals(".png") && !ext.Equals(".bmp") 
-                && !ext.Equals(".gif") && !ext.Equals(".tif") ) return;
+            String ext = System.IO.Path.GetExtension(pathes[0]).ToLower();
+            if ( !ext.Equals(".jpg") && !ext.Equals(".jpeg") && !ext.Equals(".png") && !ext.Equals(".bmp") 
+                && !ext.Equals(".gif") && !ext.Equals(".tif") && !ext.Equals(".tiff") ) return;
             SetImage(MyWork.ToRelativePath(App.GetRootRootPath(), pathes[0]));
         }
     }
