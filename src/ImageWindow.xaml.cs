@@ -72,12 +72,12 @@ namespace BlueStickyNote
             {
                 save.GetWindowData(win, savetool.sys.grid_padding);
             }
-            // Topmost is set from the note before Show and from the global setting after it, so
-            // the global setting is the one that stays.
+            // Topmost is set from the note before Show and after it as SelfConfig.SetTopmost
+            // does: the global setting wins, and the note's own counts when it is off.
             win.Topmost = win.save.topmost;
             win.newnote = newnote;
             win.Show();
-            win.Topmost = savetool.sys.topmost;
+            SelfConfig.SetTopmost(win, win.save, savetool.sys);
             win.ShowInTaskbar = savetool.sys.taskbar;
             // Nulls are pruned before adding, so the list does not build up null entries across
             // many opens.

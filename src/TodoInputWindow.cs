@@ -42,7 +42,7 @@ namespace BlueStickyNote
             // the window any other way counts as a cancel.
             TodoInputWindow.windowCloseType = MyWork.WindowCloseType.CANCEL;
             this.save = save;
-            this.todo_original = todo;
+            this.todo_original = todo ?? new TodoData();
             // The dialog edits a serialized clone, so cancelling leaves the caller's to-do
             // untouched. The edited values are copied back only in Comfirm, through SetToDo.
             if (todo == null) this.todo = new TodoData();
@@ -83,7 +83,7 @@ namespace BlueStickyNote
                         TextBox t = this.textBox_title;
                         // The dialog confirms only when the text ends in a newline, which is the
                         // case when Enter was pressed at the end of the title.
-                        if (t.Text[t.Text.Length - 1] == '\n')
+                        if (t.Text.EndsWith('\n'))
                             this.button_Copy1_Click(null, null);
                         timer_title.Stop();
                         timer_title.IsEnabled = false;
@@ -298,7 +298,7 @@ namespace BlueStickyNote
             {
                 timeBarVisible = true;
 
-                todo.time_start = TextBoxToDateTime((DateTime)datepicker_start.SelectedDate,
+                todo.time_start = TextBoxToDateTime(datepicker_start.SelectedDate ?? DateTime.Now,
                     textBox_starttime_hour, textBox_starttime_minute);
                 todo.time_start_sound = this.sound_start;
             }
@@ -312,7 +312,7 @@ namespace BlueStickyNote
             {
                 timeBarVisible = true;
 
-                todo.time_end = TextBoxToDateTime((DateTime)datepicker_end.SelectedDate,
+                todo.time_end = TextBoxToDateTime(datepicker_end.SelectedDate ?? DateTime.Now,
                     textBox_endtime_hour, textBox_endtime_minute);
                 todo.time_end_sound = this.sound_end;
 

@@ -127,6 +127,11 @@ namespace BlueStickyNote
         {
             CancelRepeatTimer();
             CancelAllInfoTimer();
+            // The running, flashing, completion and refresh timers stop with the task.
+            StopUpTimeTimer();
+            OffEfJustTime();
+            EffectOnWorking(false);
+            MyWork.DelTimer(ref comp_timer);
         }
         /// <summary>
         /// このメソッド使うと初期化されます
@@ -451,6 +456,7 @@ namespace BlueStickyNote
             if (just_sound != null)
             {
                 just_sound.Stop();
+                just_sound.Close();
                 just_sound = null;
             }
             just_sound = MyWork.BGM(save.GetToDoAlarmFilePath());
@@ -645,7 +651,7 @@ namespace BlueStickyNote
                     || start_o.Month != end_o.Month
                     || start_o.Day != end_o.Day)
                 {
-                    now = MakeHalfTime(start_o, end_o, TimeSpan.FromHours(24 * 1));
+                    now = MakeHalfTime(start_o, end_o, TimeSpan.FromHours(24 * 7));
                 }
                 else
                 {
@@ -676,6 +682,8 @@ namespace BlueStickyNote
 
             #endregion
 
+            // A repeat already pending is replaced, so it cannot fire a second time.
+            CancelRepeatTimer();
             repeatTimerData = TodoWindow.timerSys.Add(now, (o, e) => { RepeatTask(); });
             TodoWindow.timerSys.UpTimerList();
         }
@@ -687,7 +695,7 @@ namespace BlueStickyNote
         /// freetime or spans of 24 h or less use today's date with the start's hour and minute,
         /// then go back half a span. Longer spans use this month with the start's day at midnight,
         /// then go back half a span in days. Seconds are always cleared. A start day that this
-        /// month does not have makes the DateTime constructor throw.
+        /// month does not have is taken as its last day.
         /// </summary>
         DateTime MakeHalfTime(DateTime start, DateTime end, TimeSpan repeatSpan, bool freetime)
         {
@@ -707,7 +715,7 @@ namespace BlueStickyNote
                 }
                 else
                 {
-                    o = new DateTime(now.Year, now.Month, start.Day, 0, 0, 0);
+                    o = new DateTime(now.Year, now.Month, Math.Min(start.Day, DateTime.DaysInMonth(now.Year, now.Month)), 0, 0, 0);
                     // With a 30 day span this goes back 15 days from the start day.
                     o = o.AddDays(  -repeatSpan.TotalDays / 2d);
 
@@ -728,6 +736,18 @@ namespace BlueStickyNote
             if (status == MenuStatus.END)
                 ReturnWait();
 
+            // Daily, weekly and monthly repeats move start and end on by whole periods until the
+            // end (or, without one, the start) lies ahead.
+            while (todo.repeatTypes != TodoData.RepeatType.TIME
+                && (todo.time_end ?? todo.time_start.Value).CompareTo(DateTime.Now) <= 0)
+            {
+                DateTime next = todo.repeatTypes == TodoData.RepeatType.MONTH ? todo.time_start.Value.AddMonths(1)
+                    : todo.time_start.Value.AddDays(todo.repeatTypes == TodoData.RepeatType.WEEK ? 7 : 1);
+                if (todo.time_end.HasValue)
+                    todo.time_end += next - todo.time_start.Value;
+                todo.time_start = next;
+            }
+
             //もし開始と終了の間にあったら実行
             if (DateTime.Now.CompareTo(todo.time_start) >= 0 &&
                 DateTime.Now.CompareTo(todo.time_end) < 0)
@@ -743,6 +763,9 @@ namespace BlueStickyNote
         {
             status = MenuStatus.WAIT;
             just_now_type = TimeType.NONE;
+            // The last run's paused and taken times are cleared for the next run.
+            todo.StopSpan = new MyTimeSpan();
+            todo.completeSpan = null;
             EffectOnWorking(false);
             back.Fill = default_brush;
         }
@@ -774,14 +797,14 @@ namespace BlueStickyNote
                 CancelRepeatTimer();
                 CancelInfoTimer(TimeType.START);
                 EffectOnWorking(true);
-                EnableTime();
 
                 // time_start is reset to the moment the task actually starts. Every elapsed or
-                // remaining calculation measures from this point.
+                // remaining calculation measures from this point, the display below included.
                 todo.time_start = DateTime.Now;
 
                 //これは消さないでください
                 todo.repeatForEveryTime_originalStartTime = todo.time_start.Value;
+                EnableTime();
             }
             void StopWork()
             {
@@ -1072,9 +1095,6 @@ namespace BlueStickyNote
                         CheckMarkEffect_working_timer.Stop();
                         CheckMarkEffect_working_timer.IsEnabled = false;
                         CheckMarkEffect_working_timer = null;
-                        // After the first stop, working_brush is replaced by default_brush. Later
-                        // runs then show the default colour.
-                        working_brush = default_brush;
                     }
                 }
             }

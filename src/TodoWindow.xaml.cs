@@ -58,7 +58,7 @@ namespace BlueStickyNote {
         private static void CleanWindowList() {
             for (int i = 0; i < l_todowindow.Count; i++) {
                 var win = l_todowindow[i];
-                if (win == null) {
+                if (win == null || PresentationSource.FromVisual(win) == null) {
                     l_todowindow.RemoveAt(i);
                     i--;
                 }
@@ -85,7 +85,7 @@ namespace BlueStickyNote {
             window.Topmost = window.save.topmost;
             window.newnote = newnote;
             window.Show();
-            window.Topmost = savetool.sys.topmost;
+            SelfConfig.SetTopmost(window, window.save, savetool.sys);
             window.ShowInTaskbar = savetool.sys.taskbar;
 
             CleanWindowList();
@@ -213,13 +213,13 @@ namespace BlueStickyNote {
                 ((UIElement)o).CaptureMouse();
             };
             bool click_timebar = false;
-            // Every release snaps the bar onto the row under its centre. The later checks keep a
+            // Every release snaps the bar onto the row it holds now. The later checks keep a
             // drag, a time bar click, a click handled by info display, or a press still in
             // progress from also running the normal click action. Ctrl+click deletes the task.
             t.PreviewMouseLeftButtonUp += (o, e) => {
                 SetMenuTopMostOff((UIElement)o);
                 ((UIElement)o).ReleaseMouseCapture();
-                SetPosOnRow(t, GetRowByCenter(t));
+                SetPosOnRow(t, m.todo.row);
 
                 if (m.IsMouseDown()) {
                     return;
@@ -266,7 +266,7 @@ namespace BlueStickyNote {
                 // Past the last bar is the add button's row; the dragged bar is snapped back onto
                 // the last row instead of indexing beyond l_menu.
                 if (target_row >= l_menu.Count) {
-                    SetPosOnRow(t, target_row - 1);
+                    SetPosOnRow(t, l_menu.Count - 1);
                     return;
                 }
                 var multgt = l_menu[target_row];
@@ -1058,7 +1058,7 @@ namespace BlueStickyNote {
                     t.CaretIndex = caretidx - 2;
                 }
             };
-            textBox_title.FocusableChanged += (o, e) => {
+            textBox_title.LostFocus += (o, e) => {
                 if (textBox_title.IsFocused) {
                     return;
                 }
