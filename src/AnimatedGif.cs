@@ -190,7 +190,8 @@ namespace BlueStickyNote {
         //バグが治ったアニメーション造形
         private void MakeFramesByImage(string path) {
 
-            System.Drawing.Image image = System.Drawing.Image.FromFile(path);
+            // Disposed when the method ends, also after a failed frame read.
+            using System.Drawing.Image image = System.Drawing.Image.FromFile(path);
             System.Drawing.Imaging.FrameDimension fd = new System.Drawing.Imaging.FrameDimension(image.FrameDimensionsList[0]);
             frames = new BitmapSource[image.GetFrameCount(fd)];//アニメーションのフレーム数
             delay = new int[frames.Length];
@@ -199,13 +200,15 @@ namespace BlueStickyNote {
             for (int i = 0; i < frames.Length; i++) {
                 // Each frame is drawn onto its own bitmap of the full image size so it stays valid
                 // after the source image is disposed.
-                System.Drawing.Bitmap tbit = new System.Drawing.Bitmap(image.Width, image.Height);
+                // BitmapToBitmapsource copies the pixels, so the bitmap and its Graphics are
+                // disposed after each frame.
+                using System.Drawing.Bitmap tbit = new System.Drawing.Bitmap(image.Width, image.Height);
                 image.SelectActiveFrame(fd, i);
-                System.Drawing.Graphics.FromImage(tbit).DrawImage(image, new System.Drawing.PointF(0f, 0f));
+                using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(tbit))
+                    g.DrawImage(image, new System.Drawing.PointF(0f, 0f));
                 frames[i] = BitmapToBitmapsource(tbit);
                 delay[i] = pItem == null ? 0 : BitConverter.ToInt32(pItem.Value, i * 4);
             }
-            image.Dispose();
         }
 
 

@@ -29,14 +29,14 @@ namespace BlueStickyNote
         }
 
         /// <summary>
-        /// Removes null entries in place; i is stepped back after RemoveAt so the element that
-        /// slides into slot i is still checked.
+        /// Removes null and closed entries in place; i is stepped back after RemoveAt so the
+        /// element that slides into slot i is still checked.
         /// </summary>
         private static void CleanWindowList()
         {
             for(int i = 0; i < l_imgwindow.Count; i++)
             {
-                if(l_imgwindow[i] == null)
+                if(l_imgwindow[i] == null || PresentationSource.FromVisual(l_imgwindow[i]) == null)
                 {
                     l_imgwindow.RemoveAt(i);
                     i--;
@@ -79,8 +79,8 @@ namespace BlueStickyNote
             win.Show();
             SelfConfig.SetTopmost(win, win.save, savetool.sys);
             win.ShowInTaskbar = savetool.sys.taskbar;
-            // Nulls are pruned before adding, so the list does not build up null entries across
-            // many opens.
+            // Nulls and closed windows are pruned before adding, so the list does not build up
+            // across many opens.
             CleanWindowList();
             l_imgwindow.Add(win);
             return win;
