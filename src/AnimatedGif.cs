@@ -202,19 +202,19 @@ namespace BlueStickyNote {
                 // after the source image is disposed.
                 // BitmapToBitmapsource copies the pixels, so the bitmap and its Graphics are
                 // disposed after each frame.
-                using System.Drawing.Bitmap tbit = new System.Drawing.Bitmap(image.Width, image.Height);
+                using System.Drawing.Bitmap frame_bitmap = new System.Drawing.Bitmap(image.Width, image.Height);
                 image.SelectActiveFrame(fd, i);
-                using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(tbit))
+                using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(frame_bitmap))
                     g.DrawImage(image, new System.Drawing.PointF(0f, 0f));
-                frames[i] = BitmapToBitmapsource(tbit);
+                frames[i] = BitmapToBitmapsource(frame_bitmap);
                 delay[i] = pItem == null ? 0 : BitConverter.ToInt32(pItem.Value, i * 4);
             }
         }
 
 
         private System.Drawing.Bitmap ByteToBitmap(byte[] b) {
-            using (MemoryStream mst = new MemoryStream(b)) {
-                return new System.Drawing.Bitmap(mst);
+            using (MemoryStream stream = new MemoryStream(b)) {
+                return new System.Drawing.Bitmap(stream);
             }
         }
 

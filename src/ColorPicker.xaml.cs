@@ -401,21 +401,21 @@ namespace BlueStickyNote
         float GetValueOfTextBox(TextBox t, float min, float max)
         {
             // -1 marks a parse failure; callers test for a negative value.
-            float num = -1;
+            float value = -1;
 
             try
             {
                 // float.Parse uses the current culture, the same culture used when A is written as
                 // text.
-                num = float.Parse(t.Text);
-                if (num < min) num = min;
-                if (num > max) num = max;
+                value = float.Parse(t.Text);
+                if (value < min) value = min;
+                if (value > max) value = max;
             }
             catch (Exception)
             {
             }
             
-            return num;
+            return value;
 
             
       

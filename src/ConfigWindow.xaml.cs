@@ -105,10 +105,10 @@ namespace BlueStickyNote
         private void checkBox_tooltip_Checked(object sender, RoutedEventArgs e)
         {
             if (!first) { return; }
-            bool flag = checkBox_tooltip.IsChecked.Value;
-            config.TooltipOn(flag);
+            bool tooltip_on = checkBox_tooltip.IsChecked.Value;
+            config.TooltipOn(tooltip_on);
 
-            MainWindow.ToolTipHide(!flag, this);
+            MainWindow.ToolTipHide(!tooltip_on, this);
 
             savetool.SaveSys();
         }

@@ -330,34 +330,34 @@ namespace BlueStickyNote
             button_add.PreviewMouseDown += (o, e) =>
             {
                 if (e.ClickCount != 1) { return; }
-                MainWindow.NoteType nt = MainWindow.NoteType.NONE;
+                MainWindow.NoteType type = MainWindow.NoteType.NONE;
                 if (e.LeftButton == MouseButtonState.Pressed)
                 {
                     e.Handled = true;
 
                     if (Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl))
                     {
-                        nt = MainWindow.NoteType.IMAGE;
+                        type = MainWindow.NoteType.IMAGE;
                     }
                     else
                     {
-                        nt = MainWindow.NoteType.NOTE;
+                        type = MainWindow.NoteType.NOTE;
                     }
                 }
                 else if (e.RightButton == MouseButtonState.Pressed)
                 {
                     e.Handled = true;
-                    nt = MainWindow.NoteType.TODO;
+                    type = MainWindow.NoteType.TODO;
                 }
                 else if (e.MiddleButton == MouseButtonState.Pressed)
                 {
                     e.Handled = true;
-                    nt = MainWindow.NoteType.IMAGE;
+                    type = MainWindow.NoteType.IMAGE;
                 }
-                if (nt != MainWindow.NoteType.NONE)
+                if (type != MainWindow.NoteType.NONE)
                 {
                     e.Handled = true;
-                    App.AddButton(nt, this, savetool, config);
+                    App.AddButton(type, this, savetool, config);
                 }
             };
             #endregion
@@ -541,14 +541,14 @@ namespace BlueStickyNote
             if (w >= maxSize) { return; }
             Mag_set((int)(maxSize / w));
         }
-        private void Mag_set(int bai)
+        private void Mag_set(int multiplier)
         {
-            // Picks the first step at or above bai; if none is, the loop ends on the last index,
-            // x10.
+            // Picks the first step at or above multiplier; if none is, the loop ends on the last
+            // index, x10.
             for (int i = 0; i < mag.Length; i++)
             {
                 mag_index = i;
-                if (mag[i] >= bai)
+                if (mag[i] >= multiplier)
                 {
                     break;
                 }

@@ -820,45 +820,45 @@ namespace BlueStickyNote
             //
             //タイトル
             //
-            Area te = t.area[0];
+            Area area = t.area[0];
 
             //色か画像か
-            if (te.color == true)
+            if (area.color == true)
             {
                 //色
-                Theme_title_color(MyWork.HexToColor(te.color_color));
+                Theme_title_color(MyWork.HexToColor(area.color_color));
             }
             else
             {
                 //画像
-                Theme_title_image(te.path_image, te.tile, te.alpha);
+                Theme_title_image(area.path_image, area.tile, area.alpha);
             }
 
-            Theme_title_font_font(te.font);
-            Theme_title_font_color(MyWork.HexToColor(te.font_color));
-            Theme_title_font_size(te.font_size);
+            Theme_title_font_font(area.font);
+            Theme_title_font_color(MyWork.HexToColor(area.font_color));
+            Theme_title_font_size(area.font_size);
 
             //
             //メモ
             //
 
-            te = t.area[1];
+            area = t.area[1];
 
             //色か画像か
-            if (te.color == true)
+            if (area.color == true)
             {
                 //色
-                Theme_memo_color(MyWork.HexToColor(te.color_color));
+                Theme_memo_color(MyWork.HexToColor(area.color_color));
             }
             else
             {
                 //画像
-                Theme_memo_image(te.path_image, te.tile, te.alpha);
+                Theme_memo_image(area.path_image, area.tile, area.alpha);
             }
 
-            Theme_memo_font_font(te.font);
-            Theme_memo_font_color(MyWork.HexToColor(te.font_color));
-            Theme_memo_font_size(te.font_size);
+            Theme_memo_font_font(area.font);
+            Theme_memo_font_color(MyWork.HexToColor(area.font_color));
+            Theme_memo_font_size(area.font_size);
 
 
             //システムアイコン
@@ -969,7 +969,7 @@ namespace BlueStickyNote
         public void Theme_systemicon(ThemeData.SysIcon icon)
         {
             //短すぎ手読みづらく、名前で指定したかったので・・・
-            string m_path_planedataPath = "systemicon";
+            string systemicon_prefix = "systemicon";
 
             // The three buttons match module[] by index: add, small and delete. Both arrays must
             // stay in the same order.
@@ -979,8 +979,8 @@ namespace BlueStickyNote
             {
                 // Image path is the theme folder plus systemicon_{module}_{icon lower case}. The
                 // hover image adds "_2".
-                string path = SaveTool.GetPathOfDataTheme() + m_path_planedataPath + "_" + module[i] + "_" + icon.ToString().ToLower();
-                string name = m_path_planedataPath + i;
+                string path = SaveTool.GetPathOfDataTheme() + systemicon_prefix + "_" + module[i] + "_" + icon.ToString().ToLower();
+                string name = systemicon_prefix + i;
                 //テンプレート構築
                 ControlTemplate template = new ControlTemplate(typeof(Button));
                 //イメージのテンプレート

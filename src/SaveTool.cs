@@ -134,7 +134,7 @@ namespace BlueStickyNote
         /// </summary>
         public bool LoadAllNote(MainWindow w)
         {
-            bool flag = false;
+            bool loaded = false;
             var dir = GetPathOfSaveRoot();
             var list = Directory.GetFiles(dir);
 
@@ -148,12 +148,12 @@ namespace BlueStickyNote
                     if (name.Trim().Length >= 2)
                     {
                         w.Add(name.StringToDate());
-                        flag = true;
+                        loaded = true;
                     }
                 }
             }
 
-            return flag;
+            return loaded;
         }
         /// <summary>
         /// Order matters: the settings load first, because the theme name is read from
@@ -196,7 +196,7 @@ namespace BlueStickyNote
 
         public bool LoadAllTodoNote()
         {
-            bool flag = false;
+            bool loaded = false;
             var dir = GetPathOfSaveRoot();
             var list = Directory.GetFiles(dir);
             var error_list = "";
@@ -220,7 +220,7 @@ namespace BlueStickyNote
 
                     TodoWindow.MakeWindow(null, this, data, false, App.config);
 
-                    flag = true;
+                    loaded = true;
 
                 }
                 catch (Exception)
@@ -233,14 +233,14 @@ namespace BlueStickyNote
 
             if (error_list.Length > 0) { App.AddErrorFile(error_list); }
 
-            return flag;
+            return loaded;
         }
         /// <summary>
         /// Same scan as LoadAllTodoNote, but it opens IMAGE notes.
         /// </summary>
         public bool LoadAllImageNote()
         {
-            bool flag = false;
+            bool loaded = false;
             var dir = GetPathOfSaveRoot();
             var list = Directory.GetFiles(dir);
             var error_list = "";
@@ -264,7 +264,7 @@ namespace BlueStickyNote
 
                     ImageWindow.MakeLoadWindow(null, this, data, false, App.config);
 
-                    flag = true;
+                    loaded = true;
 
                 }
                 catch (Exception)
@@ -277,7 +277,7 @@ namespace BlueStickyNote
 
             if (error_list.Length > 0) { App.AddErrorFile(error_list); }
 
-            return flag;
+            return loaded;
         }
 
         /// <summary>

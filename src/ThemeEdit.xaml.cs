@@ -366,18 +366,16 @@ namespace BlueStickyNote
             if (radioButton_color.IsChecked.Value)
             {
                 rect_color.IsEnabled = true;
-                var tab = GetActiveTab();
-                Rectangle buji = IsTab( TabType.TITLE ) ? owner.topbar : owner.rect_memo;
-                buji.Fill = new SolidColorBrush( ( (SolidColorBrush)rect_color.Fill ).Color );
+                Rectangle target = IsTab( TabType.TITLE ) ? owner.topbar : owner.rect_memo;
+                target.Fill = new SolidColorBrush( ( (SolidColorBrush)rect_color.Fill ).Color );
             }
             else
             {
                 rect_color.IsEnabled = false;
-                var tab = GetActiveTab();
-                Rectangle buji = IsTab( TabType.TITLE ) ? owner.topbar : owner.rect_memo;
+                Rectangle target = IsTab( TabType.TITLE ) ? owner.topbar : owner.rect_memo;
                 if ( textBox_image_path.Text.Length > 0 )
                 {
-                    SetImage( textBox_image_path.Text, buji, false, true, GetTiling(), slider_alpha.Value, owner );
+                    SetImage( textBox_image_path.Text, target, false, true, GetTiling(), slider_alpha.Value, owner );
                 }
             }
         }

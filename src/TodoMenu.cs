@@ -1242,16 +1242,16 @@ namespace BlueStickyNote
                             timeStringType[(int)MenuStatus.RUN] = type;
 
                             string s = "残";
-                            TimeSpan ns = todo.worktime.ToTimeSpan();
+                            TimeSpan work = todo.worktime.ToTimeSpan();
                             //（実行ボタンを連打すると表示時間がたまにくるうので式をちゃんと書いた）
                             TimeSpan? t = DateTime.Now - todo.time_start;
-                            TimeSpan sp = todo.StopSpan.ToTimeSpan();
-                            TimeSpan? js = t - sp;
+                            TimeSpan stop = todo.StopSpan.ToTimeSpan();
+                            TimeSpan? worked = t - stop;
 
                             // If the work time is already used up, the span is negative. All the
                             // unit branches in GetTotalTimeString then fail and the result is
                             // "0秒".
-                            return s + GetTotalTimeString(ns - js.Value);
+                            return s + GetTotalTimeString(work - worked.Value);
                         }
                         type++;
                     }
@@ -1263,9 +1263,9 @@ namespace BlueStickyNote
 
                             string s = "経過";
                             TimeSpan? t = DateTime.Now - todo.time_start;
-                            TimeSpan sp = todo.StopSpan.ToTimeSpan();
-                            TimeSpan? js = t - sp;
-                            return s + GetTotalTimeString(js.Value);
+                            TimeSpan stop = todo.StopSpan.ToTimeSpan();
+                            TimeSpan? worked = t - stop;
+                            return s + GetTotalTimeString(worked.Value);
                         }
                         type++;
                     }

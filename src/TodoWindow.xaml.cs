@@ -26,7 +26,7 @@ namespace BlueStickyNote {
         public static List<TodoWindow> l_todowindow = new List<TodoWindow>();
         List<TodoMenu> l_menu = new List<TodoMenu>();
         Point old_mousepos;
-        bool rightclickAri = false;
+        bool rightclick_handled = false;
 
         int menuHeight = 26;
         int menuMargin = 1;
@@ -95,14 +95,14 @@ namespace BlueStickyNote {
         }
 
         public TodoWindow(SaveTool savetool, Config config) {
-            constractor(savetool, new SaveDataOfNote(), config);
+            Construct(savetool, new SaveDataOfNote(), config);
         }
 
         public TodoWindow(SaveTool savetool, SaveDataOfNote save, Config config) {
-            constractor(savetool, save, config);
+            Construct(savetool, save, config);
         }
 
-        private void constractor(SaveTool savetool, SaveDataOfNote save, Config config) {
+        private void Construct(SaveTool savetool, SaveDataOfNote save, Config config) {
             InitializeComponent();
             MainWindow.SetStaticTooltipStyle(Resources);
             Loaded += (o, e) => {
@@ -269,14 +269,14 @@ namespace BlueStickyNote {
                     SetPosOnRow(t, l_menu.Count - 1);
                     return;
                 }
-                var multgt = l_menu[target_row];
+                var target_menu = l_menu[target_row];
                 //先に入れ替え
-                multgt.todo.row = m.todo.row;
+                target_menu.todo.row = m.todo.row;
                 m.todo.row = target_row;
                 l_menu[target_row] = m;
-                l_menu[multgt.todo.row] = multgt;
+                l_menu[target_menu.todo.row] = target_menu;
                 //あとで移動
-                SetPosOnRow(multgt.root, multgt.todo.row);
+                SetPosOnRow(target_menu.root, target_menu.todo.row);
             };
 
             //Mouse Middle Button
@@ -296,8 +296,8 @@ namespace BlueStickyNote {
             t.MouseRightButtonUp += (o, e) => {
                 // Set when the right click landed on the time bar or hidden icon, which already
                 // toggled the time bar. The flag swallows this bar's own right click once.
-                if (rightclickAri) {
-                    rightclickAri = false;
+                if (rightclick_handled) {
+                    rightclick_handled = false;
                     return;
                 }
                 if (m.IsMouseDown()) {
@@ -361,11 +361,11 @@ namespace BlueStickyNote {
                     m.EnableTime(true);
                 };
                 m.timebar.PreviewMouseRightButtonDown += (oo, ee) => {
-                    rightclickAri = true;
+                    rightclick_handled = true;
                     m.VisibleTimeBar(!m.todo.timeBarVisible, m);
                 };
                 m.img_iconHidden.PreviewMouseRightButtonDown += (oo, ee) => {
-                    rightclickAri = true;
+                    rightclick_handled = true;
                     m.VisibleTimeBar(!m.todo.timeBarVisible, m);
                 };
 
