@@ -164,12 +164,12 @@ namespace BlueStickyNote
 
             SetColorToAll(((SolidColorBrush)target_defaultbrush).Color);
         }
-        private void SetColorToTraget(Brush brush)
+        private void SetColorToTarget(Brush brush)
         {
 
-            SetColorToTraget((SolidColorBrush) brush);
+            SetColorToTarget((SolidColorBrush) brush);
         }
-        private void SetColorToTraget(SolidColorBrush brush)
+        private void SetColorToTarget(SolidColorBrush brush)
         {
 
             
@@ -346,7 +346,7 @@ namespace BlueStickyNote
             color_edit.Fill = new SolidColorBrush(editColor);
 
             //ブラシ更新
-            SetColorToTraget(this.color_edit.Fill);
+            SetColorToTarget(this.color_edit.Fill);
         }
 
         //HSLからRGB変換
@@ -485,7 +485,7 @@ namespace BlueStickyNote
 
             this.push_ok = false;
             // Restores the starting colour through the same delegate that received the live edits.
-            SetColorToTraget(this.target_defaultbrush);
+            SetColorToTarget(this.target_defaultbrush);
             
 
         }

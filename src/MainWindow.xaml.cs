@@ -1007,11 +1007,11 @@ namespace BlueStickyNote
                 pressedTrigger.Property = Button.IsPressedProperty;
                 pressedTrigger.Value = true;
                 //押したとき
-                Setter presedsetter = new Setter();
-                presedsetter.Property = Button.OpacityProperty;
-                presedsetter.Value = 0.8;
-                presedsetter.TargetName = name;
-                pressedTrigger.Setters.Add(presedsetter);
+                Setter pressedSetter = new Setter();
+                pressedSetter.Property = Button.OpacityProperty;
+                pressedSetter.Value = 0.8;
+                pressedSetter.TargetName = name;
+                pressedTrigger.Setters.Add(pressedSetter);
                 
 
                 //トリガー登録

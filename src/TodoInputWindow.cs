@@ -44,7 +44,7 @@ namespace BlueStickyNote
             this.save = save;
             this.todo_original = todo ?? new TodoData();
             // The dialog edits a serialized clone, so cancelling leaves the caller's to-do
-            // untouched. The edited values are copied back only in Comfirm, through SetToDo.
+            // untouched. The edited values are copied back only in Confirm, through SetToDo.
             if (todo == null) this.todo = new TodoData();
             else this.todo = MyWork.CloneBySerial(todo);
 
@@ -168,7 +168,7 @@ namespace BlueStickyNote
                 this.checkBox_repeat_infinity.IsChecked = todo.repeatInfinity;
 
                 // The combo items must stay in the same order as RepeatType, whose values start at
-                // 1. Index 0 (every day, DAY) maps to 1, and Comfirm adds the 1 back.
+                // 1. Index 0 (every day, DAY) maps to 1, and Confirm adds the 1 back.
                 this.comboBox_repeat_type.SelectedIndex = (int)todo.repeatTypes - 1;
 
                 //時間リピート
@@ -272,12 +272,12 @@ namespace BlueStickyNote
             // OK is recorded before the values are written and the window closes, so the caller
             // reads OK after Close returns.
             TodoInputWindow.windowCloseType = MyWork.WindowCloseType.OK;
-            this.Comfirm();
+            this.Confirm();
             Close();
         }
 
         //最終的な決定
-        private void Comfirm()
+        private void Confirm()
         {
             //予定のタイトル
             todo.title = textBox_title.Text; //原形で残しておく。
@@ -545,7 +545,7 @@ namespace BlueStickyNote
         }
         private void Repeat_comboboxchange()
         {
-            // This uses the same index-plus-one mapping as Comfirm. Daily and monthly repeats have
+            // This uses the same index-plus-one mapping as Confirm. Daily and monthly repeats have
             // no sub-panel, so both are hidden.
             TodoData.RepeatType type = (TodoData.RepeatType)(this.comboBox_repeat_type.SelectedIndex + 1);
             if (type == TodoData.RepeatType.WEEK)

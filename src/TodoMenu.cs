@@ -170,18 +170,18 @@ namespace BlueStickyNote
 
         public void VisibleTimeBar(bool visible, TodoMenu m)
         {
-            Visibility visiblitity = Visibility.Visible;
+            Visibility visibility = Visibility.Visible;
 
             if (!visible)
-                visiblitity = Visibility.Hidden;
+                visibility = Visibility.Hidden;
             else
-                visiblitity = Visibility.Visible;
+                visibility = Visibility.Visible;
 
-            m.text_time.Visibility = visiblitity;
-            m.img_icon.Visibility = visiblitity;
-            m.timebar.Visibility = visiblitity;
+            m.text_time.Visibility = visibility;
+            m.img_icon.Visibility = visibility;
+            m.timebar.Visibility = visibility;
             // The small hidden-state icon is shown exactly when the bar is hidden.
-            m.img_iconHidden.Visibility = visiblitity == Visibility.Visible ? Visibility.Hidden : Visibility.Visible;
+            m.img_iconHidden.Visibility = visibility == Visibility.Visible ? Visibility.Hidden : Visibility.Visible;
             
             m.todo.timeBarVisible = visible;
         }
