@@ -370,7 +370,7 @@ namespace BlueStickyNote
         {
             HslColor hsl = HslColor.FromRgb(c);
             // H is truncated to whole degrees and S, L to 0-255 integers, e.g. L 0.5 gives 127.
-            return new HSL() { H = (int)hsl.H, S=(int)(hsl.S*255), L=(int)(hsl.L*255) };
+            return new HSL() { H = (int)hsl.H, S=(int)(hsl.S*SL_MAX), L=(int)(hsl.L*SL_MAX) };
         }
 
         private Color? HexToRGB(string hex)

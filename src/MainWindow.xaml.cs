@@ -1506,7 +1506,7 @@ namespace BlueStickyNote
                 return null;
 
             // The background is black with an ScA alpha of 0.65, and the text is white.
-            SolidColorBrush sb = new SolidColorBrush(new Color() { ScA = (float)0.65, ScB = 0, ScG = 0, ScR = 0 });
+            SolidColorBrush sb = new SolidColorBrush(new Color() { ScA = 0.65f, ScB = 0, ScG = 0, ScR = 0 });
             SolidColorBrush sb2 = new SolidColorBrush(System.Windows.Media.Colors.White);
 
             ToolTip t = new ToolTip();
@@ -1544,7 +1544,7 @@ namespace BlueStickyNote
 
         public static Style MakeTooltipStyle()
         {
-            SolidColorBrush sb = new SolidColorBrush(new Color() { ScA = (float)0.65, ScB = 0, ScG = 0, ScR = 0 });
+            SolidColorBrush sb = new SolidColorBrush(new Color() { ScA = 0.65f, ScB = 0, ScG = 0, ScR = 0 });
             SolidColorBrush sb2 = new SolidColorBrush(System.Windows.Media.Colors.White);
 
             Style st = new Style(typeof(ToolTip));
